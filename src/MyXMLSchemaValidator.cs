@@ -88,10 +88,7 @@ namespace libXMLParser
       }
       try 
       {
-        root_node = cDocument.FirstChild;
-        // Skips the XML declaration, whose node name is "xml", to reach the root element.
-        if (root_node.Name == "xml")
-          root_node = root_node.NextSibling;
+        root_node = cDocument.DocumentElement;
         if (root_node == null)
         {
           cErrMsgs.Add("MyXMLSchemaValidator.adjust_document failed: Root element does not exist");
@@ -151,14 +148,12 @@ namespace libXMLParser
         // attributes added by adjust_document are seen.
         string_reader = new StringReader(cDocument.OuterXml);
         XmlTextReader xml_text_reader = new XmlTextReader(string_reader);
-        xml_text_reader.XmlResolver = null;
         text_reader = xml_text_reader;
         validating_reader = new XmlValidatingReader(text_reader);
         validating_reader.ValidationType = ValidationType.Schema;
         // The null target namespace matches the noNamespaceSchemaLocation hint set on the root
         // element.
         validating_reader.Schemas.Add(null, cSchemaDocFileName);
-        validating_reader.XmlResolver = null;
         // Cleared before this run so only its own messages are copied out.
         cValidationMsgs.Clear();
         validating_reader.ValidationEventHandler += new ValidationEventHandler(validation_event);
