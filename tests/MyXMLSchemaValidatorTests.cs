@@ -43,7 +43,7 @@ namespace tests
       Assert.True(validator.load_doc_and_schema(write_file("a.xml", cInvalidDoc), write_file("a.xsd", cSchema)));
       Assert.Empty(validator.get_err_msgs());
       Assert.Equal(2, validate(validator).Count);
-    }
+    } // end of load_doc_and_schema_loads_a_document
 
     [Fact]
     public void perform_validation_reports_schema_violations()
@@ -54,7 +54,7 @@ namespace tests
         "The 'count' element has an invalid value according to its data type.",
         "The element 'note' has invalid child element 'extra'." },
         validate(new MyXMLSchemaValidator(write_file("bad.xml", cInvalidDoc), schema)));
-    }
+    } // end of perform_validation_reports_schema_violations
 
     [Fact]
     public void get_last_err_msg_gives_the_newest_error()
@@ -68,7 +68,7 @@ namespace tests
         "MyXMLSchemaValidator.perform_validation failed: adjust_document failed!" },
         validator.get_err_msgs());
       Assert.Equal("MyXMLSchemaValidator.perform_validation failed: adjust_document failed!", validator.get_last_err_msg());
-    }
+    } // end of get_last_err_msg_gives_the_newest_error
 
     [Theory]
     [InlineData(null)]
@@ -79,7 +79,7 @@ namespace tests
       MyXMLSchemaValidator validator = new MyXMLSchemaValidator();
       Assert.False(validator.load_doc_and_schema(doc, write_file("a.xsd", cSchema)));
       Assert.StartsWith("MyXMLSchemaValidator.load_doc_and_schema: ", validator.get_last_err_msg());
-    }
+    } // end of load_doc_and_schema_fails_on_a_missing_or_malformed_document
 
     [Fact]
     public void perform_validation_fails_on_a_missing_schema_and_errors_pile_up_until_the_next_load()
@@ -93,7 +93,7 @@ namespace tests
       Assert.Contains("missing.xsd", validator.get_last_err_msg());
       Assert.True(validator.load_doc_and_schema(doc, write_file("a.xsd", cSchema)));
       Assert.Equal("No error message!", validator.get_last_err_msg());
-    }
+    } // end of perform_validation_fails_on_a_missing_schema_and_errors_pile_up_until_the_next_load
 
     [Fact]
     public void perform_validation_twice_gives_the_same_messages()
@@ -102,7 +102,7 @@ namespace tests
       List<string> first_msgs = validate(validator);
       Assert.Equal(2, first_msgs.Count);
       Assert.Equal(first_msgs, validate(validator));
-    }
+    } // end of perform_validation_twice_gives_the_same_messages
 
     [Fact]
     public void perform_validation_finds_the_root_element_after_a_comment()
@@ -111,6 +111,6 @@ namespace tests
       MyXMLSchemaValidator validator = new MyXMLSchemaValidator(doc, write_file("a.xsd", cSchema));
       Assert.Single(validate(validator));
       Assert.Empty(validator.get_err_msgs());
-    }
+    } // end of perform_validation_finds_the_root_element_after_a_comment
   } // end of class MyXMLSchemaValidatorTests
 } // end of namespace tests
