@@ -147,8 +147,7 @@ namespace libXMLParser
         // Validation reads the serialized in-memory document rather than the file, so the xsi
         // attributes added by adjust_document are seen.
         string_reader = new StringReader(cDocument.OuterXml);
-        XmlTextReader xml_text_reader = new XmlTextReader(string_reader);
-        text_reader = xml_text_reader;
+        text_reader = new XmlTextReader(string_reader);
         validating_reader = new XmlValidatingReader(text_reader);
         validating_reader.ValidationType = ValidationType.Schema;
         // The null target namespace matches the noNamespaceSchemaLocation hint set on the root
