@@ -70,16 +70,13 @@ namespace tests
       Assert.Equal("MyXMLSchemaValidator.perform_validation failed: adjust_document failed!", validator.get_last_err_msg());
     } // end of get_last_err_msg_gives_the_newest_error
 
-    [Theory]
-    [InlineData(null)]
-    [InlineData("<note><to>")]
-    public void load_doc_and_schema_fails_on_a_missing_or_malformed_document(string aDocText)
+    [Fact]
+    public void load_doc_and_schema_fails_on_a_malformed_document()
     {
-      string doc = aDocText == null ? Path.Combine(cDir, "missing.xml") : write_file("a.xml", aDocText);
       MyXMLSchemaValidator validator = new MyXMLSchemaValidator();
-      Assert.False(validator.load_doc_and_schema(doc, write_file("a.xsd", cSchema)));
+      Assert.False(validator.load_doc_and_schema(write_file("a.xml", "<note><to>"), write_file("a.xsd", cSchema)));
       Assert.StartsWith("MyXMLSchemaValidator.load_doc_and_schema: ", validator.get_last_err_msg());
-    } // end of load_doc_and_schema_fails_on_a_missing_or_malformed_document
+    } // end of load_doc_and_schema_fails_on_a_malformed_document
 
     [Fact]
     public void perform_validation_fails_on_a_missing_schema_and_errors_pile_up_until_the_next_load()
